@@ -33,8 +33,9 @@ public class PluginTests
 
     private static void AssertBones(GameObject model, params string[] names)
     {
-        Assert.All(DynamicSkinHelpers.GetBaseSkinRenderers(model), renderer => Assert.Equal(names, renderer.bones.Select(bone => bone.name)));
-        Assert.Equal(7, DynamicSkinHelpers.GetBaseSkinRenderers(model).Length);
+        SkinnedMeshRenderer[] renderers = DynamicSkinHelpers.GetBaseSkinRenderers(model);
+        Assert.Equal(7, renderers.Length);
+        Assert.All(renderers, renderer => Assert.Equal(names, renderer.bones.Select(bone => bone.name)));
     }
 
     [Fact]
