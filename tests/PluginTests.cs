@@ -117,10 +117,17 @@ public class PluginTests
     [Fact]
     public void AnotherSkinTakesTheAccessoriesOff()
     {
-        GameObject model = ApplySkins(1, 0);
+        GameObject model = ApplySkins(1);
+        // A second model wears the skin too and must keep its own accessories.
+        GameObject other = ApplySkins(1);
+        Program.Bandit2Skins()[0].Apply(model);
         AssertBones(model, "ROOT", "base", "stomach", "chest", "head", "upper_arm.l", "thigh.l");
         Assert.Empty(model.GetComponentsInChildren<DynamicBone>(true));
         Assert.Empty(model.GetComponentsInChildren<DynamicBoneCollider>(true));
         Assert.DoesNotContain(model.GetComponentsInChildren<Transform>(true), transform => transform.name.StartsWith("ribbonroot") || transform.name == "frillsROOT");
+
+        AssertBones(other, "ROOT", "base", "stomach", "chest", "head", "ribbonrootL", "ribbonrootR", "upper_arm.l", "frillsROOT", "thigh.l");
+        Assert.Equal(3, other.GetComponentsInChildren<DynamicBone>(true).Length);
+        Assert.Single(other.GetComponentsInChildren<DynamicBoneCollider>(true));
     }
 }
