@@ -194,14 +194,12 @@ namespace VioletEvergarden
 
         private static void RemoveInvalidModelObjects()
         {
-            { 
             // Uses Unity's overloaded bool, which is false for destroyed objects. ToList copies
             // the keys first so the dictionary can be changed inside the loop.
             foreach (GameObject el in ModifiedObjects.Keys.Where(el => !el).ToList())
             {
                 ModifiedObjects.Remove(el);
             }
-        }
         }
 
         /// <summary>
@@ -254,7 +252,6 @@ namespace VioletEvergarden
         /// </summary>
         private static void ApplyModification(GameObject modelObject, CharacterModel characterModel, Modification modification, AppliedModifications modifications)
         {
-            string bodyname = modification.bodyname;
             string parentname = modification.parentname;
 
             Transform child_of_parent = BriteFenMods.Utils.FindChildInTree(modelObject.transform, parentname);
@@ -306,8 +303,6 @@ namespace VioletEvergarden
                 attachmentPrefabArmature.SetParent(child_of_parent, false);
                 modification.inst_armature = attachmentPrefabArmature.gameObject;
             }
-            modification.instance = prefab;
-            
 
             //Lets get Dynamic Bone colliders Next
             //its at this point in this code in whch we must add the dynamic bone
@@ -473,7 +468,6 @@ namespace VioletEvergarden
 
         private void BeforeStart()
         {
-            Instance = this;
             new Hook(
                 typeof(SkinDef).GetMethod("Apply"),
                 new Action<Action<SkinDef, GameObject>, SkinDef, GameObject>(SkinDefApply)).Apply();
