@@ -131,14 +131,14 @@ namespace VioletEvergarden
             public float m_Radius;
             public float m_Height;
 
-            public DynamicBoneColliderData(string parent_name, DynamicBoneCollider.Direction direction, Vector3 Center, DynamicBoneCollider.Bound bound, float radius, float heaight)
+            public DynamicBoneColliderData(string parent_name, DynamicBoneCollider.Direction direction, Vector3 Center, DynamicBoneCollider.Bound bound, float radius, float height)
             {
               m_parent_name = parent_name;
               m_Direction = direction;
               m_Center = Center;
               m_Bound = bound;
               m_Radius = radius;
-              m_Height = heaight;
+              m_Height = height;
             }
         }
 
@@ -255,17 +255,17 @@ namespace VioletEvergarden
             string parentname = modification.parentname;
 
             Transform child_of_parent = BriteFenMods.Utils.FindChildInTree(modelObject.transform, parentname);
-            GameObject prefab;
+            GameObject instance;
 
             // Base-model accessories share the body's skinning. Their bones are inserted into the
             // body renderers' bone list rather than using a separate armature.
             if (modification.affectsbasemodel)
             {
-                prefab = GameObject.Instantiate(modification.prefab, child_of_parent, false);
-                prefab.name = BriteFenMods.Utils.RemoveCloneNaming(prefab.name);
-                modification.instance = prefab;
+                instance = GameObject.Instantiate(modification.prefab, child_of_parent, false);
+                instance.name = BriteFenMods.Utils.RemoveCloneNaming(instance.name);
+                modification.instance = instance;
 
-                modification.inst_armature = prefab;
+                modification.inst_armature = instance;
                 SkinnedMeshRenderer[] baseSkinnedMeshRenderers = DynamicSkinBuilder.DynamicSkinHelpers.GetBaseSkinRenderers(modelObject);
 
                 // All base renderers get the same new array, built from the first renderer's
@@ -295,11 +295,11 @@ namespace VioletEvergarden
             {
                 // Other accessories keep their own armature. It is moved under the target bone so
                 // it follows the body, while the instance stays under the model root.
-                prefab = GameObject.Instantiate(modification.prefab, modelObject.transform, false);
-                prefab.name = BriteFenMods.Utils.RemoveCloneNaming(prefab.name);
-                modification.instance = prefab;
+                instance = GameObject.Instantiate(modification.prefab, modelObject.transform, false);
+                instance.name = BriteFenMods.Utils.RemoveCloneNaming(instance.name);
+                modification.instance = instance;
 
-                Transform attachmentPrefabArmature = DynamicSkinBuilder.DynamicSkinHelpers.GetArmature(prefab);
+                Transform attachmentPrefabArmature = DynamicSkinBuilder.DynamicSkinHelpers.GetArmature(instance);
                 attachmentPrefabArmature.SetParent(child_of_parent, false);
                 modification.inst_armature = attachmentPrefabArmature.gameObject;
             }
@@ -369,7 +369,7 @@ namespace VioletEvergarden
 
             
 
-            SkinnedMeshRenderer[] skinnedMeshRenderers = prefab.GetComponentsInChildren<SkinnedMeshRenderer>(true);
+            SkinnedMeshRenderer[] skinnedMeshRenderers = instance.GetComponentsInChildren<SkinnedMeshRenderer>(true);
             
             // The array is grown by the accessory's renderer count and the new slots are filled at
             // the end, so existing entries keep their indices.
