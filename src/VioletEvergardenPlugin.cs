@@ -496,10 +496,10 @@ namespace VioletEvergarden
                  0.077f, null, //StiffnessCurve
                  0f, null, //InertCurve
                  0f, null, //RadiusCurve
-                 0f, new Vector3(0.000f, 0.000f, 0.000f), new Vector3(0f, 0f, 0f), //Gravity
+                 0f, Vector3.zero, Vector3.zero, //Gravity
 
 
-                 new Vector3(0f, 0f, 0f), //Force
+                 Vector3.zero, //Force
                  new List<DynamicBoneColliderData>() { 
                  new DynamicBoneColliderData("chest", DynamicBoneCollider.Direction.Y, new Vector3(-0.16f,-0.5f,0.15f), DynamicBoneCollider.Bound.Outside, 0.52f, 0f)},//colliders
                  new List<string>(),//Exclusions
@@ -510,10 +510,10 @@ namespace VioletEvergarden
                  0.1f, null, //StiffnessCurve
                  0f, null, //InertCurve
                  0f, null, //RadiusCurve
-                 0f, new Vector3(0.000f, 0.000f, 0.000f), new Vector3(0f, 0f, 0f), //Gravity
+                 0f, Vector3.zero, Vector3.zero, //Gravity
 
 
-                 new Vector3(0f, 0f, 0f), //Force
+                 Vector3.zero, //Force
                  new List<DynamicBoneColliderData>(),
                  new List<string>(),//Exclusions
                  DynamicBone.FreezeAxis.None);
@@ -523,8 +523,8 @@ namespace VioletEvergarden
                  0.1f, null, //StiffnessCurve
                  0f, null, //InertCurve
                  0f, null, //RadiusCurve
-                 0f, new Vector3(0.000f, 0.000f, 0.000f), new Vector3(0f, 0f, 0f), //Gravity
-                 new Vector3(0f, 0f, 0f), //Force
+                 0f, Vector3.zero, Vector3.zero, //Gravity
+                 Vector3.zero, //Force
                  new List<DynamicBoneColliderData>(),
                  new List<string>(),//Exclusions
                  DynamicBone.FreezeAxis.None);

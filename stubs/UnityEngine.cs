@@ -173,6 +173,8 @@ namespace UnityEngine
         public float y;
         public float z;
 
+        public static Vector3 zero => new Vector3(0f, 0f, 0f);
+
         public Vector3(float x, float y, float z)
         {
             this.x = x;
